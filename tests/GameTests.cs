@@ -166,19 +166,25 @@ public class GameTests
     [Fact]
     public void HalfSpeedFor50HalvesTheFallDuringPowerUpRounds()
     {
-        var s = Start("money=50 puMode=1", "HalfSpeedControl", "wait 1.5");
-        Shows(s, "money: $0  ignoreMissed: 0  halfSpeed: 30 s");
+        var s = Start("money=100 puMode=1", "HalfSpeedControl", "wait 1.5");
+        Shows(s, "money: $50  ignoreMissed: 0  halfSpeed: 30 s");
         s.Run("Space");
         Play(s, true);
         Shows(s, "halfSpeed: 2");
         Until(s, () => Ball() != null);
         Assert.Equal(1.3f / 2, Ball().GetComponent<Rigidbody2D>().gravityScale);
+        Play(s, false); // the next ball falls as the round ends
+        Assert.Null(Ball());
+        Run(s, "HalfSpeedControl", "Space", "wait 1");
+        Shows(s, "halfSpeed: 56 s");
     }
 
     [Fact]
     public void HalfSpeedSecondsRunOutToOff()
     {
-        var s = Start("halfspeed=1 puMode=1", "Space", "wait 1.1");
+        var s = Start("halfspeed=2 puMode=1", "Space");
+        Play(s, false);
+        Run(s, "Space", "wait 1.1");
         Shows(s, "halfSpeed: OFF");
     }
 

@@ -3,7 +3,7 @@ using UnityEngine;
 public class ballCollision : MonoBehaviour
 {
     public ct_movement Script;
-    bool catched;
+    public bool catched;
     public SpriteRenderer SpriteRenderer;
 
     // Use this for initialization

@@ -137,6 +137,12 @@ public class ct_movement : MonoBehaviour
                 ScoreDisplay.text = score.ToString();
                 iffago = false;
                 HalfSpeed = false;
+                StopCoroutine("HalfSpeedCounter");
+                foreach (ballCollision ball in FindObjectsOfType<ballCollision>())
+                {
+                    ball.catched = true;
+                    Destroy(ball.gameObject);
+                }
             }
         }
 
@@ -149,6 +155,11 @@ public class ct_movement : MonoBehaviour
             BallPrefab.GetComponent<Rigidbody2D>().gravityScale = gravity;
             StartCoroutine("BallSpawner");
             Debug.Log("Game on");
+            if (HalfSpeed == false && HalfSpeedRemaining > 0)
+            {
+                HalfSpeed = true;
+                StartCoroutine("HalfSpeedCounter");
+            }
         }
 
         if(HalfSpeed == true && HalfSpeedRemaining <= 0)
@@ -204,6 +215,11 @@ public class ct_movement : MonoBehaviour
             gravity = 1.25f;
             BallPrefab.GetComponent<Rigidbody2D>().gravityScale = gravity;
             StartCoroutine("BallSpawner");
+            if (HalfSpeed == false && HalfSpeedRemaining > 0)
+            {
+                HalfSpeed = true;
+                StartCoroutine("HalfSpeedCounter");
+            }
         }
     }
 

@@ -112,6 +112,7 @@ namespace UnityEngine
         }
 
         public static void Destroy(GameObject gameObject) => Player.destroyed.Add(gameObject);
+        public static T[] FindObjectsOfType<T>() => Player.scene.Select(g => g.GetComponent<T>()).Where(c => c != null).ToArray();
     }
 
     public class GameObject : Object
