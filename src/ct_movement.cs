@@ -14,7 +14,7 @@ public class ct_movement : MonoBehaviour
     public Text ScoreDisplay;
     public Text HighscoreDisplay;
     public int score = 0;
-    bool iffago = false;
+    bool ballDropped = false;
     public bool powerupMode = false;
     public Text moneyDisplay;
     public GameObject puMiss;
@@ -114,7 +114,7 @@ public class ct_movement : MonoBehaviour
 
         // Restarting the game if ball is dropped
 
-        if (GameOn == false && iffago == true)
+        if (GameOn == false && ballDropped == true)
         {
             if (IgnoreMissed != 0 && powerupMode == true)
             {
@@ -135,7 +135,7 @@ public class ct_movement : MonoBehaviour
 
                 score = 0;
                 ScoreDisplay.text = score.ToString();
-                iffago = false;
+                ballDropped = false;
                 HalfSpeed = false;
                 StopCoroutine("HalfSpeedCounter");
                 foreach (ballCollision ball in FindObjectsOfType<ballCollision>())
@@ -204,7 +204,7 @@ public class ct_movement : MonoBehaviour
     {
         Debug.Log("Ball missed");
         GameOn = false;
-        iffago = true;
+        ballDropped = true;
     }
 
     public void StartGameButtonClick()
