@@ -172,7 +172,7 @@ public class ct_movement : MonoBehaviour
 
     IEnumerator BallSpawner()
     {
-        while (true == true)
+        while (true)
         {
             spawnPoint = UnityEngine.Random.Range(-8, 8);
             Instantiate(BallPrefab, new Vector2(spawnPoint, 5f), Quaternion.identity);
@@ -229,8 +229,7 @@ public class ct_movement : MonoBehaviour
 
         if (transform.position.x < -11f)
         {
-            Vector3 aa = new Vector3(11f, -3.3f, 0f);
-            transform.position = aa;
+            transform.position = new Vector3(11f, -3.3f, 0f);
         }
     }
 
@@ -240,8 +239,7 @@ public class ct_movement : MonoBehaviour
 
         if (transform.position.x > 11f)
         {
-            Vector3 aa = new Vector3(-11f, -3.3f, 0f);
-            transform.position = aa;
+            transform.position = new Vector3(-11f, -3.3f, 0f);
         }
     }
 
