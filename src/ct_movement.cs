@@ -155,11 +155,7 @@ public class ct_movement : MonoBehaviour
             BallPrefab.GetComponent<Rigidbody2D>().gravityScale = gravity;
             StartCoroutine("BallSpawner");
             Debug.Log("Game on");
-            if (HalfSpeed == false && HalfSpeedRemaining > 0)
-            {
-                HalfSpeed = true;
-                StartCoroutine("HalfSpeedCounter");
-            }
+            ResumeHalfSpeed();
         }
 
         if(HalfSpeed == true && HalfSpeedRemaining <= 0)
@@ -215,11 +211,16 @@ public class ct_movement : MonoBehaviour
             gravity = 1.25f;
             BallPrefab.GetComponent<Rigidbody2D>().gravityScale = gravity;
             StartCoroutine("BallSpawner");
-            if (HalfSpeed == false && HalfSpeedRemaining > 0)
-            {
-                HalfSpeed = true;
-                StartCoroutine("HalfSpeedCounter");
-            }
+            ResumeHalfSpeed();
+        }
+    }
+
+    void ResumeHalfSpeed()
+    {
+        if (HalfSpeed == false && HalfSpeedRemaining > 0)
+        {
+            HalfSpeed = true;
+            StartCoroutine("HalfSpeedCounter");
         }
     }
 
